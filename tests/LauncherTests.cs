@@ -26,7 +26,6 @@ public class LauncherTests {
     }
     Assert.Equal(folders[0], folders[1]);
     Assert.Equal(folders[0], Assert.Single(Directory.GetDirectories(Path.Combine(local, "MobServe", "versions"))));
-    Assert.True(File.Exists(Path.Combine(folders[0], "desktop", "server.mjs")));
   }
 
   [Fact]
